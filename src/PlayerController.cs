@@ -84,6 +84,7 @@ public class PlayerController : NetworkBehaviour
 
         //이동
         move = Mathf.Lerp(move, 0, 0.5f);
+        rigid.AddForce(transform.right * move);
 
         if (isBolt)
         {
