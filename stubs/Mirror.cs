@@ -87,7 +87,6 @@ public static class NetworkClient
     internal static void NetworkLateUpdate()
     {
         if (!isConnected) return;
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         foreach (var behaviour in NetworkServer.spawned.ToList().SelectMany(i => i.gameObject.components.OfType<NetworkBehaviour>()))
         {
             foreach (var field in behaviour.GetType().GetFields().Where(f => f.IsDefined(typeof(SyncVarAttribute))))
@@ -98,7 +97,7 @@ public static class NetworkClient
                 if (Equals(old, value)) continue;
                 seen[(behaviour, field)] = value;
                 string hook = field.GetCustomAttribute<SyncVarAttribute>().hook;
-                if (hook != null) field.DeclaringType.GetMethod(hook, flags).Invoke(behaviour, new[] { old, value });
+                if (hook != null) Engine.Call(behaviour, hook, old, value);
             }
         }
     }
