@@ -103,7 +103,7 @@ public class BallController : NetworkBehaviour
     public void Hand(Vector2 direction, PlayerController player = null)
     {
         // Online, a paddle from another match can touch this ball; its hit is ignored.
-        if (NetworkClient.isConnected && isServer && player != null && player.matchInt != matchInt)
+        if (isServer && player != null && player.matchInt != matchInt)
         {
             return;
         }

@@ -72,6 +72,11 @@ public class GameTests
         Assert.Equal(1.2f, Velocity("Ball").x, 4);
         Assert.Equal(1.6f, Velocity("Ball").y, 4);
         Assert.Same(Get<PlayerController>("PlayerOne"), ball.lastPlayer);
+
+        // On a server with no local client, a paddle of another match is ignored as well.
+        Play("server", "join", "join", "join", "join");
+        Get<BallController>(OnlineBall).Hand(new Vector2(0, 1), Get<PlayerController>(OnlineOne, 1));
+        Assert.Null(Get<BallController>(OnlineBall).lastPlayer);
     }
 
     [Fact]
