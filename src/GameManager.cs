@@ -32,7 +32,7 @@ public class GameManager : MonoBehaviour
 
     void Awake()
     {
-        main = (this);
+        main = this;
     }
 
     void Start()

@@ -19,7 +19,7 @@ public class PauseMenu : MonoBehaviour
         {
             return;
         }
-        if (Input.GetKeyDown(KeyCode.Escape) && !gameIsPaused == true)
+        if (Input.GetKeyDown(KeyCode.Escape) && !gameIsPaused)
         {
             Pause();
         }
