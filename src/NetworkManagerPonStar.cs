@@ -5,7 +5,7 @@ using Mirror;
 
 public class NetworkManagerPonStar : NetworkManager
 {
-    [System.Serializable]
+    [Serializable]
     public class MatchInfo
     {
         public Guid matchId;
@@ -31,10 +31,8 @@ public class NetworkManagerPonStar : NetworkManager
     {
         if (matchInfos.Count > 0)
         {
-            MatchInfo matchInfo = new MatchInfo();
-
-            // The new MatchInfo above is discarded; the last list entry is the one examined.
-            matchInfo = matchInfos[matchInfos.Count - 1];
+            // The last list entry is the one examined.
+            MatchInfo matchInfo = matchInfos[matchInfos.Count - 1];
 
             // A match waiting for a second player is filled and its objects spawned.
             if (matchInfo.MainPlayer != null && matchInfo.SecondPlayer == null)
@@ -48,18 +46,18 @@ public class NetworkManagerPonStar : NetworkManager
                 // null.
                 GameObject playerOne = Instantiate(spawnPrefabs.Find(prefab => prefab.name == "PlayerOne - Connected"));
                 NetworkServer.Spawn(playerOne, matchInfo.MainPlayer.connectionToClient);
-                playerOne.gameObject.GetComponent<PlayerController>().matchInt = matchInfos.Count - 1;
+                playerOne.GetComponent<PlayerController>().matchInt = matchInfos.Count - 1;
 
                 GameObject playerTwo = Instantiate(spawnPrefabs.Find(prefab => prefab.name == "PlayerTwo - Connected"));
                 NetworkServer.Spawn(playerTwo, identity.connectionToClient);
-                playerTwo.gameObject.GetComponent<PlayerController>().matchInt = matchInfos.Count - 1;
+                playerTwo.GetComponent<PlayerController>().matchInt = matchInfos.Count - 1;
                 // unit is -1 for the second paddle, which faces the opposite way.
-                playerTwo.gameObject.GetComponent<PlayerController>().unit = -1;
+                playerTwo.GetComponent<PlayerController>().unit = -1;
 
                 GameObject ball = Instantiate(spawnPrefabs.Find(prefab => prefab.name == "Ball - Connected"));
                 // The ball is spawned with no owner, so only the server moves it.
                 NetworkServer.Spawn(ball);
-                ball.gameObject.GetComponent<BallController>().matchInt = matchInfos.Count - 1;
+                ball.GetComponent<BallController>().matchInt = matchInfos.Count - 1;
 
                 return;
             }

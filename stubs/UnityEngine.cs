@@ -38,7 +38,6 @@ namespace UnityEngine
             if (!prefab) Engine.scene.Add(this);
         }
 
-        public GameObject gameObject => this;
         public Transform transform => (Transform)components[0];
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
