@@ -121,7 +121,7 @@ public class BallController : NetworkBehaviour
         audioSource.Play();
     }
 
-    private void MatchIntChanged(int c, int newMatchInt)
+    private void MatchIntChanged(int oldMatchInt, int newMatchInt)
     {
         if(NetworkClient.isConnected && isClient && !isServer && newMatchInt != NetworkPlayerPrefabPonStar.main.matchInt)
         {

@@ -38,7 +38,7 @@ public class NetworkPlayerPrefabPonStar : NetworkBehaviour
         main = this;
     }
 
-    void PlayerTwoIdentityChanged(NetworkIdentity c, NetworkIdentity newPlayerTwoIdentity)
+    void PlayerTwoIdentityChanged(NetworkIdentity oldPlayerTwoIdentity, NetworkIdentity newPlayerTwoIdentity)
     {
         if(newPlayerTwoIdentity != null)
         {
@@ -46,7 +46,7 @@ public class NetworkPlayerPrefabPonStar : NetworkBehaviour
         }
     }
 
-    void MatchIntChanged(int c, int newMatchInt)
+    void MatchIntChanged(int oldMatchInt, int newMatchInt)
     {
         // Hides the player objects of other matches on this client.
         if (isClient && !hasAuthority && newMatchInt != main.matchInt)
@@ -55,7 +55,7 @@ public class NetworkPlayerPrefabPonStar : NetworkBehaviour
         }
     }
 
-    void MainPointChanged(int c, int newPoint)
+    void MainPointChanged(int oldPoint, int newPoint)
     {
         if(isLocalPlayer)
         {
@@ -64,7 +64,7 @@ public class NetworkPlayerPrefabPonStar : NetworkBehaviour
             GameManager.main.ChangePoint(1, newPoint - GameManager.main.pointOne);
         }
     }
-    void SecondPointChanged(int c, int newPoint)
+    void SecondPointChanged(int oldPoint, int newPoint)
     {
         if (isLocalPlayer)
         {

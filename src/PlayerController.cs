@@ -146,7 +146,7 @@ public class PlayerController : NetworkBehaviour
         }
     }
 
-    private void MatchIntChanged(int c, int newMatchInt)
+    private void MatchIntChanged(int oldMatchInt, int newMatchInt)
     {
         // Paddles not in the local player's match are hidden on pure clients.
         if (NetworkClient.isConnected && !isServer && !hasAuthority && newMatchInt != NetworkPlayerPrefabPonStar.main.matchInt)
