@@ -1,5 +1,5 @@
 // The start: it does the engine's part for the game's scripts. It builds scene 0, then reads commands from
-// standard input, one a line, and after each prints the state that the jobs change.
+// standard input, one a line, and after each prints the state that the commands change.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
